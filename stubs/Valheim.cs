@@ -9,7 +9,7 @@ public class Heightmap : MonoBehaviour
     [Flags]
     public enum Biome
     {
-        None = 0, Meadows = 1, Swamp = 2, Mountain = 4, BlackForest = 8, Plains = 16,
+        Meadows = 1, Swamp = 2, Mountain = 4, BlackForest = 8, Plains = 16,
         AshLands = 32, DeepNorth = 64, Ocean = 256, Mistlands = 512,
     }
 }
