@@ -21,8 +21,8 @@ namespace BeenThere
     /// <summary>The game's tiers, lowest first, so that Tiers[t.Index] is t.</summary>
     public sealed class TierTable
     {
-        // Name | WorldKey | Biomes | Items. Ocean and DeepNorth have no tier.
-        private static readonly string[] Layout = {
+        // One row per tier: Name | WorldKey | Biomes | Items. Ocean and DeepNorth have no tier.
+        private static readonly string[] Rows = {
             "Eikthyr | defeated_eikthyr | Meadows | Wood, Stone, Flint, Resin, LeatherScraps, DeerHide",
             "Elder | defeated_gdking | BlackForest | CopperOre, Copper, TinOre, Tin, RoundLog, TrollHide, SurtlingCore",
             "Bonemass | defeated_bonemass | Swamp | IronScrap, Iron, ElderBark, Guck, WitheredBone",
@@ -36,9 +36,9 @@ namespace BeenThere
 
         public TierTable()
         {
-            foreach (var line in Layout)
+            foreach (var row in Rows)
             {
-                var cols = line.Split('|');
+                var cols = row.Split('|');
                 var t = new Tier { Name = cols[0].Trim(), Index = Tiers.Count, WorldKey = cols[1].Trim() };
                 t.Biomes.UnionWith(cols[2].Split(',').Select(b => b.Trim()));
                 t.Items.UnionWith(cols[3].Split(',').Select(i => i.Trim()));
